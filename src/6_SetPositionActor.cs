@@ -39,6 +39,11 @@ namespace Thorlabs.MotionControl.FilterWheelCLI
         }
     }
 
+    public interface ISetPositionFunction
+    {
+        uint Position { get; set; }
+    }
+
     /// <summary>
     /// Parameter set for one set-position action; holds the target slot and round-trips it through
     /// a string-keyed collection.

@@ -133,7 +133,18 @@ namespace Thorlabs.MotionControl.FilterWheelCLI
         /// Protected so instances come only from CreateFilterWheel, which also initialises the
         /// device.
         /// </summary>
-        protected FilterWheel() { }
+        protected FilterWheel()
+        {
+            BuildFunctionActorCollection();
+        }
+
+        /// <summary>
+        /// The device type ID; a wheel's serial number starts with it.
+        /// </summary>
+        private static int FilterWheel_DevicePrefix()
+        {
+            return 47;
+        }
 
         #region Static functions
 
@@ -182,6 +193,15 @@ namespace Thorlabs.MotionControl.FilterWheelCLI
         }//Create
 
         #endregion Static functions
+
+        /// <summary>
+        /// Moves the wheel to the given filter slot.
+        /// </summary>
+        /// <returns>The command ID of the move.</returns>
+        public UInt64 SetPosition(uint position, Action<UInt64> callback)
+        {
+            return MoveTo(position, callback);
+        }
 
         #endregion  Initialisation
 

@@ -3,9 +3,33 @@ using System.Runtime.InteropServices;
 
 namespace Thorlabs.MotionControl.FilterWheelCLI
 {
+    public interface INativeObjectWrapper
+    {
+        bool IsValid();
+        IntPtr GetIntPtr();
+    }
+
     public abstract partial class NativePointerBase : IDisposable, INativeObjectWrapper
     {
         private IntPtr m_NativePtr;
+
+        protected NativePointerBase(IntPtr ptr)
+        {
+            m_NativePtr = ptr;
+        }
+
+        ~NativePointerBase()
+        {
+            Dispose(false);
+        }
+
+        /// <summary>
+        /// Frees the native object; a subclass overrides this for its own deleter.
+        /// </summary>
+        protected virtual void DeleteNativeObject()
+        {
+            Marshal.FreeHGlobal(m_NativePtr);
+        }
 
         /// <summary>
         /// Clears the pointer after deletion so IsValid reports false afterwards.
@@ -66,6 +90,24 @@ namespace Thorlabs.MotionControl.FilterWheelCLI
     public abstract partial class NativeResourceBase : IDisposable, INativeObjectWrapper
     {
         private IntPtr m_NativePtr;
+
+        protected NativeResourceBase(IntPtr ptr)
+        {
+            m_NativePtr = ptr;
+        }
+
+        ~NativeResourceBase()
+        {
+            Dispose(false);
+        }
+
+        /// <summary>
+        /// Frees the native object; a subclass overrides this for its own deleter.
+        /// </summary>
+        protected virtual void DeleteNativeObject()
+        {
+            Marshal.FreeHGlobal(m_NativePtr);
+        }
 
         private void Release()
         {
