@@ -70,8 +70,7 @@ namespace Thorlabs.MotionControl.FilterWheelCLI
                 ErrorLogger.RecordDiagnostic(Int32.Parse(motorDevice.SerialNo), "Invoke Action: ", Description, null);
                 try
                 {
-                    // Home is called through the GenericMotorCLI base type.
-                    UInt64 commandID = ((GenericMotorCLI.GenericMotorCLI)motorDevice).Home(callback);
+                    UInt64 commandID = motorDevice.Home(callback);
                     _commandID = commandID;
                     return commandID;
                 }
@@ -168,7 +167,7 @@ namespace Thorlabs.MotionControl.FilterWheelCLI
             List<int> devices = SupportedDevices();
             foreach (int device in devices)
             {
-                Thorlabs.MotionControl.DeviceManagerCLI.DeviceFactory.UnregisterDevice(device);
+                DeviceFactory.UnregisterDevice(device);
             }
             return devices;
         }
@@ -209,7 +208,7 @@ namespace Thorlabs.MotionControl.FilterWheelCLI
         /// <summary>
         /// Passes new settings to every actor, optionally for one settings section only.
         /// </summary>
-        public override void UpdateActors(global::Thorlabs.MotionControl.DeviceManagerCLI.DeviceSettings deviceSettings, DeviceSettingsSectionIDs? settingsID)
+        public override void UpdateActors(DeviceSettings deviceSettings, DeviceSettingsSectionIDs? settingsID)
         {
             _functionActorCollection.UpdateSettings(deviceSettings, settingsID);
         }
@@ -223,11 +222,10 @@ namespace Thorlabs.MotionControl.FilterWheelCLI
         /// <exception cref="DeviceSettingsException">Unable to update device.</exception>
         public override void SetSettings(DeviceSettings deviceSettings, bool updateDevice, bool persist)
         {
-            // An empty section ID passes every settings section to the actors.
-            DeviceSettingsSectionIDs? sectionType = new DeviceSettingsSectionIDs?();
+            // A null section ID passes every settings section to the actors.
             // Actors are refreshed even when updateDevice is false, so script defaults can follow
             // settings that are never written to hardware.
-            _functionActorCollection.UpdateSettings(deviceSettings, sectionType);
+            _functionActorCollection.UpdateSettings(deviceSettings, null);
             if (updateDevice)
             {
                 base.SetSettings(deviceSettings, persist);
