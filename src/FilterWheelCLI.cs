@@ -204,7 +204,7 @@ namespace Thorlabs.MotionControl.FilterWheelCLI
 
         #endregion  Initialisation
 
-        #region Non-functional patch
+        #region Settings
         /// <summary>
         /// Passes new settings to every actor, optionally for one settings section only.
         /// </summary>
@@ -231,7 +231,7 @@ namespace Thorlabs.MotionControl.FilterWheelCLI
                 base.SetSettings(deviceSettings, persist);
             }
         }
-        #endregion Non-functional patch
+        #endregion Settings
 
         #region IDisposable Members
 
